@@ -294,7 +294,7 @@ namespace BxDALforSBODIAPI
         {
             if (myRecordset != null)
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(myRecordset);
+                if (Marshal.IsComObject(myRecordset)) Marshal.ReleaseComObject(myRecordset);
                 Recordset = null;
             }
         }

@@ -457,7 +457,7 @@ namespace BxDALforSBODIAPI
 
             // The COM object is released and the field nulled, so any later use of Company throws
             // "DICompany not connected".
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(myCompany);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(myCompany)) System.Runtime.InteropServices.Marshal.ReleaseComObject(myCompany);
             myCompany = null;
         }
 

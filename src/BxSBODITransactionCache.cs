@@ -214,13 +214,14 @@ namespace BxDALforSBODIAPI
                 // The entry is removed before the COM object is released, so GetCompany never
                 // returns a released object.
                 mySharedCompanies.Remove(companyName);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(c);
+                if (Marshal.IsComObject(c)) Marshal.ReleaseComObject(c);
                 c = null;
             }
         }
 
         private void AddToTransactionList(BxSBODITransaction t)
         {
+            myTransactionList.Add(t);
         }
 
         public Boolean IsCached(BxSBODITransaction t)

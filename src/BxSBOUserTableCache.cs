@@ -103,7 +103,7 @@ namespace BxDALforSBODIAPI
             public void Dispose()
             {
                 myTransaction = null;
-                if (myUserTable != null)
+                if (myUserTable != null && System.Runtime.InteropServices.Marshal.IsComObject(myUserTable))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(myUserTable);
                 // The cache entry is released only when construction got as far as recording the
                 // company database.

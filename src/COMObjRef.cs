@@ -48,7 +48,7 @@ namespace BxDALforSBODIAPI
         public void Dispose()
         {
             // The field is cleared after release, so a second Dispose does nothing.
-            if (myCOMObject != null)
+            if (myCOMObject != null && Marshal.IsComObject(myCOMObject))
                 Marshal.ReleaseComObject(myCOMObject);
 
             myCOMObject = default(T);

@@ -1,0 +1,9 @@
+namespace BxLibCore
+{
+    /// <summary>
+    /// Custom field rows of a user table.
+    /// </summary>
+    public class BxUserTableCustomRowCollection
+    {
+    }
+}

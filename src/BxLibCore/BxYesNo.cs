@@ -1,0 +1,14 @@
+namespace BxLibCore
+{
+    /// <summary>
+    /// The Y/N valid values.
+    /// </summary>
+    public class BxYesNo : BxValidValues
+    {
+        public BxYesNo()
+        {
+            Add("Y", "Yes");
+            Add("N", "No");
+        }
+    }
+}
