@@ -202,9 +202,8 @@ namespace BxDALforSBODIAPI
         }
 
         public BxDALSQLRecordset(BxSBODITransaction tx, string sql)
-            : this(tx.Company, sql)
+            : this(tx.Company, sql, tx)
         {
-            myTransaction = tx;
         }
 
         public BxIDALTransaction Transaction
@@ -221,11 +220,13 @@ namespace BxDALforSBODIAPI
         /// to the first row. On any failure the COM object is released before the exception is
         /// rethrown.
         /// </summary>
-        protected BxDALSQLRecordset(SAPbobsCOM.Company company, string sql)
+        protected BxDALSQLRecordset(SAPbobsCOM.Company company, string sql, BxSBODITransaction tx = null)
         {
             try
             {
                 myCompany = company;
+                // The transaction is known before the query runs, so DoQuery audits it.
+                myTransaction = tx;
                 if (sql != null)
                 {
                     DoQuery(sql);

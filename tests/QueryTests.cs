@@ -98,10 +98,10 @@ namespace BxDALforSBODIAPI.Tests
 
                 AssertRooms(tx.QueryDataTable<RoomTable>(QRooms, "Code", 2), "Q1", "Q2");
                 AssertRooms(tx.QueryDataTable<RoomTable>(QRooms + " AND U_Floor > 1", "Code", true), "Q2", "Q3");
-                AssertRooms(tx.QueryDataTable<RoomTable>("SELECT Code, Name FROM [@BXROOM] WHERE Code = " + BxCoreUtility.ToSQLString("Q2")), "Q2");
+                AssertRooms(tx.QueryDataTable<RoomTable>("SELECT Code, Name, U_Floor, U_Rate, U_CleanedOn, U_CheckIn FROM [@BXROOM] WHERE Code = " + BxCoreUtility.ToSQLString("Q2")), "Q2");
                 AssertRooms(tx.QueryDataTable<RoomTable>("Code = " + BxCoreUtility.ToSQLString("none"), null));
                 // An answer whose table is not the typed table's falls back to reading row by row.
-                Assert.Equal("Novak", tx.QueryDataTable<RoomTable>("SELECT lastName AS Code, firstName AS Name FROM OHEM").Rows[0]["Code"]);
+                Assert.Equal("Novak", tx.QueryDataTable<RoomTable>("SELECT lastName AS Code, firstName AS Name, empID AS U_Floor, NULL AS U_Rate, NULL AS U_CleanedOn, NULL AS U_CheckIn FROM OHEM").Rows[0]["Code"]);
             }
             finally
             {

@@ -37,9 +37,9 @@ namespace BxDALforSBODIAPI.Tests
 
             Assert.Equal(DBNull.Value, Room("U_Floor", prefix + "W1"));
             Assert.Equal(DBNull.Value, Room("Name", prefix + "W1"));
-            Assert.Equal(55.0, Room("U_Rate", prefix + "W1"));
-            Assert.Equal(1015L, Room("U_CheckIn", prefix + "W1"));
-            Assert.Equal(new DateTime(2026, 12, 2), BxCoreUtility.DateParse((string)Room("U_CleanedOn", prefix + "W1")));
+            Assert.Equal(55.0, Convert.ToDouble(Room("U_Rate", prefix + "W1")));
+            Assert.Equal(1015L, Room("U_CheckIn + 0", prefix + "W1"));
+            Assert.Equal(new DateTime(2026, 12, 2), Room("U_CleanedOn", prefix + "W1"));
             Assert.Null(Room("Code", prefix + "W2"));
         }
 

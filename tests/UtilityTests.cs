@@ -27,13 +27,13 @@ namespace BxDALforSBODIAPI.Tests
         {
             var rooms = new RoomTable();
             Assert.Equal(new[] { UI.ft_AlphaNumeric, UI.ft_AlphaNumeric, UI.ft_Integer, UI.ft_Float, UI.ft_Date, UI.ft_AlphaNumeric },
-                rooms.Columns.Cast<DataColumn>().Select(BxUtility.GetSBOUITypeForDataColumnType));
+                rooms.Columns.Cast<DataColumn>().Select(BxUtility.GetSBOUITypeForDataColumnType).ToArray());
             Assert.Equal(UI.ft_Text, BxUtility.GetSBOUITypeForDataColumnType(Column(typeof(string), null, 300)));
             Assert.Equal(UI.ft_Integer, BxUtility.GetSBOUITypeForDataColumnType(Column(typeof(short))));
             Assert.Throws<Exception>(() => BxUtility.GetSBOUITypeForDataColumnType(Column(typeof(bool))));
 
             Assert.Equal(new[] { BoFieldTypes.db_Alpha, BoFieldTypes.db_Alpha, BoFieldTypes.db_Numeric, BoFieldTypes.db_Float, BoFieldTypes.db_Date, BoFieldTypes.db_Date },
-                rooms.Columns.Cast<DataColumn>().Select(BxUtility.GetSBODITypeForDataColumnType));
+                rooms.Columns.Cast<DataColumn>().Select(BxUtility.GetSBODITypeForDataColumnType).ToArray());
             Assert.Equal(BoFieldTypes.db_Memo, BxUtility.GetSBODITypeForDataColumnType(Column(typeof(string), null, 300)));
             Assert.Throws<Exception>(() => BxUtility.GetSBODITypeForDataColumnType(Column(typeof(bool))));
 
