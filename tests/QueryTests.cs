@@ -78,6 +78,16 @@ namespace BxDALforSBODIAPI.Tests
             Assert.All(t.Rows.Cast<DataRow>(), r => Assert.Equal(DataRowState.Unchanged, r.RowState));
         }
 
+        /// <summary>
+        /// Catches the warning that QueryDataTable writes when its XML path falls back.
+        /// </summary>
+        private class FallbackListener : System.Diagnostics.TraceListener
+        {
+            public int Fallbacks;
+            public override void Write(string message) { }
+            public override void WriteLine(string message) { if (message.Contains("GetAsXML() has failed")) Fallbacks++; }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -85,6 +95,8 @@ namespace BxDALforSBODIAPI.Tests
         {
             BxSBODIDALModule.DoNotUseGetAsXML = rowByRow;
             BxSBODITransaction tx = TestCompany.Start(readOnly: true);
+            var listener = new FallbackListener();
+            System.Diagnostics.Trace.Listeners.Add(listener);
             try
             {
                 RoomTable t = tx.QueryDataTable<RoomTable>(QRooms, "Code DESC");
@@ -100,11 +112,14 @@ namespace BxDALforSBODIAPI.Tests
                 AssertRooms(tx.QueryDataTable<RoomTable>(QRooms + " AND U_Floor > 1", "Code", true), "Q2", "Q3");
                 AssertRooms(tx.QueryDataTable<RoomTable>("SELECT Code, Name, U_Floor, U_Rate, U_CleanedOn, U_CheckIn FROM [@BXROOM] WHERE Code = " + BxCoreUtility.ToSQLString("Q2")), "Q2");
                 AssertRooms(tx.QueryDataTable<RoomTable>("Code = " + BxCoreUtility.ToSQLString("none"), null));
+                Assert.Equal(0, listener.Fallbacks);
                 // An answer whose table is not the typed table's falls back to reading row by row.
                 Assert.Equal("Novak", tx.QueryDataTable<RoomTable>("SELECT lastName AS Code, firstName AS Name, empID AS U_Floor, NULL AS U_Rate, NULL AS U_CleanedOn, NULL AS U_CheckIn FROM OHEM").Rows[0]["Code"]);
+                Assert.Equal(rowByRow ? 0 : 1, listener.Fallbacks);
             }
             finally
             {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
                 tx.Rollback();
                 BxSBODIDALModule.DoNotUseGetAsXML = false;
             }
