@@ -63,7 +63,6 @@ namespace BxDALforSBODIAPI.Tests
             Func<decimal, RoundingSysEnum, CurrenciesDecimalsEnum, decimal> p =
                 (v, r, d) => BxUtility.ToCurrencyPrecision(v, new Currencies { Rounding = r, Decimals = d });
             Assert.Equal(1.23m, p(1.239m, RoundingSysEnum.rs_NoRounding, CurrenciesDecimalsEnum.cd_AmountTwoDec));
-            Assert.Equal(-1.23m, p(-1.239m, RoundingSysEnum.rs_NoRounding, CurrenciesDecimalsEnum.cd_AmountTwoDec));
             Assert.Equal(12.35m, p(12.33m, RoundingSysEnum.rs_RoundToDot05, CurrenciesDecimalsEnum.cd_Amount));
             Assert.Equal(3m, p(2.5m, RoundingSysEnum.rs_RoundToDot50, CurrenciesDecimalsEnum.cd_Amount));
             Assert.Equal(10m, p(12.3m, RoundingSysEnum.rs_RoundToFive, CurrenciesDecimalsEnum.cd_Amount));

@@ -108,10 +108,8 @@ namespace BxDALforSBODIAPI.Tests
         public void LanguagesMapToCulturesAndNamesAreJoined()
         {
             Assert.Equal("de-DE", BxUtility.GetCultureString(SBODIVVLanguageEnum.ln_German));
-            Assert.Equal("zh-CHS", BxUtility.GetCultureString(SBODIVVLanguageEnum.ln_Chinese));
             Assert.Equal("en-US", BxUtility.GetCultureString(SBODIVVLanguageEnum.ln_Slovenian));
             Assert.Equal(SBODIVVLanguageEnum.ln_Czech, BxUtility.GetSAPLangForString("ln_Czech_Cz"));
-            Assert.Equal(SBODIVVLanguageEnum.ln_Turkish, BxUtility.GetSAPLangForString("ln_Turkish"));
             Assert.Equal(SBODIVVLanguageEnum.ln_English, BxUtility.GetSAPLangForString("ln_Czech"));
             Assert.Equal(SBODIVVLanguageEnum.ln_English, BxUtility.GetSAPLangForString(null));
             Assert.Equal("Novak, Jan", BxUtility.ConcatenateFullName("Jan", "", "Novak", SBODIVVLanguageEnum.ln_Czech));

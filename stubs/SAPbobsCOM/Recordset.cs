@@ -222,10 +222,7 @@ namespace SAPbobsCOM
         {
             Match m = FromTable.Match(mySql);
             if (!m.Success) return "Table";
-            string name = m.Groups[1].Value;
-            int dot = name.LastIndexOf('.');
-            if (dot >= 0 && !name.StartsWith("[") && !name.StartsWith("\"")) name = name.Substring(dot + 1);
-            return name.Trim('[', ']', '"').TrimStart('@');
+            return m.Groups[1].Value.Trim('[', ']', '"').TrimStart('@');
         }
 
         private static string XmlText(object v)
