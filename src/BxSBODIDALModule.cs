@@ -216,13 +216,13 @@ namespace BxDALforSBODIAPI
                                 var items = XDOC.Descendants(BxCoreUtility.DBColumnName(c));
                                 // Elements with empty values are removed, so ReadXml leaves those
                                 // columns null instead of converting an empty string.
-                                items.Where(node => BxCoreUtility.IsEmpty(node.Value)).AsParallel().Remove();
+                                items.Where(node => BxCoreUtility.IsEmpty(node.Value)).Remove();
 
                                 // Date values are rewritten in the sortable form ReadXml parses,
                                 // e.g. 2020-03-05T00:00:00.
                                 if (c.DataType == BxCoreUtility.DATACOLUMNTYPE_DATE)
                                 {
-                                    items.AsParallel().All(node =>
+                                    items.All(node =>
                                             {
                                                 node.Value = BxCoreUtility.DateParse(node.Value).ToString("yyyy-MM-ddTHH:mm:ss");
                                                 return true;

@@ -317,13 +317,14 @@ namespace BxDALforSBODIAPI
         public virtual void Dispose()
         {
             BxCoreUtility.DebugWriteLine("Transaction " + this.GetHashCode().ToString() + " disposed."); 
-            // A transaction that is still open is rolled back and then reported by throwing, and
-            // the connection is kept because the company object is shared.
-            if (InTransaction)
+            // A transaction that is still open is rolled back and reported without throwing, so an
+            // exception that ends a using block reaches the caller. The connection is kept because
+            // the company object is shared. A force-disconnected transaction has nothing to roll back.
+            if (myCompany != null && InTransaction)
             {
                 Rollback();
                 /* do not disconnect */
-                throw new Exception("Transaction not closed.");
+                BxCoreUtility.LogError("Transaction not closed.");
             }
             if (myCompany != null)
             {

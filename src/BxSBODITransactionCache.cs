@@ -119,7 +119,7 @@ namespace BxDALforSBODIAPI
         {
             // A free pooled transaction is reused before a new one is built, so callers share
             // company connections.
-            BxSBODITransaction tx = FindFirstUnusedTransaction();
+            BxSBODITransaction tx = FindFirstUnusedTransaction(dbConnectionParams.CompanyDB);
 
             if (tx == null)
             {
@@ -229,13 +229,12 @@ namespace BxDALforSBODIAPI
             return myTransactionList.Contains(t);
         }
 
-        protected BxSBODITransaction FindFirstUnusedTransaction()
+        protected BxSBODITransaction FindFirstUnusedTransaction(String companyDB)
 		{
             foreach (BxSBODITransaction tx in myTransactionList)
 			{
-                // The first free transaction is returned without checking that it belongs to the
-                // requested company database.
-                if (!tx.InUse)
+                // The first free transaction on the requested company database is returned.
+                if (!tx.InUse && tx.Company.CompanyDB == companyDB)
                     return tx;
 			}
 			return null;

@@ -50,9 +50,9 @@ namespace BxDALforSBODIAPI
             string udoCode = tgtUDORec.UDODef.UDOCode;
             GeneralService udoService = tx.Company.GetCompanyService().GetGeneralService(udoCode);
             GeneralDataParams udoParams = (GeneralDataParams)udoService.GetDataInterface(GeneralServiceDataInterfaces.gsGeneralDataParams);
-            // Lookups always go through the "Code" key, which is why the DocEntry overload just
-            // passes the number as text.
-            udoParams.SetProperty("Code", codeOrDocEntry);
+            // A document UDO is keyed by DocEntry, any other by Code; either overload passes its
+            // key as text.
+            udoParams.SetProperty(tgtUDORec.UDODef.ObjectType == BoUDOObjType.boud_Document ? "DocEntry" : "Code", codeOrDocEntry);
 
             GeneralData udoData = udoService.GetByParams(udoParams);
             // If there is no record, the new, unfilled record is returned instead of null.

@@ -210,8 +210,8 @@ namespace BxDALforSBODIAPI
 
         public static void SetDBServerType( SAPbobsCOM.Company company, BxDBConnectionParams dbConnPars )
         {
-            // Only MSSQL 2005, 2008, 2012 and HANA are copied across. Any other DI server type
-            // leaves dbConnPars.DbServerType unchanged.
+            // MSSQL 2005 to 2022 and HANA are copied across. Any other DI server type leaves
+            // dbConnPars.DbServerType unchanged.
             switch ( company.DbServerType )
             {
                 case BoDataServerTypes.dst_MSSQL2008:
@@ -225,6 +225,18 @@ namespace BxDALforSBODIAPI
                     break;
                 case BoDataServerTypes.dst_MSSQL2012:
                     dbConnPars.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2012;
+                    break;
+                case (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2016:
+                    dbConnPars.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2016;
+                    break;
+                case (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2017:
+                    dbConnPars.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2017;
+                    break;
+                case (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2019:
+                    dbConnPars.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2019;
+                    break;
+                case (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2022:
+                    dbConnPars.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2022;
                     break;
             }
         }
@@ -679,8 +691,8 @@ namespace BxDALforSBODIAPI
         {
             // Each call reads the registry and creates a font, so callers measuring many strings
             // should read the font once and use the two-argument overload.
-            System.Drawing.Font font = GetSBOFont();
-            return TextWidth(text, font);
+            using (System.Drawing.Font font = GetSBOFont())
+                return TextWidth(text, font);
         }
 
         public static int TextWidth(string text, System.Drawing.Font font)
@@ -898,9 +910,7 @@ namespace BxDALforSBODIAPI
                     res = Round(res);
                     break;
                 case RoundingSysEnum.rs_RoundToFive:
-                    // The rs_RoundToFive case rounds to a step of 10, not 5, so 12.3 becomes
-                    // RoundToValue(12.3, 10).
-                    res = RoundToValue(res, new decimal(10));
+                    res = RoundToValue(res, new decimal(5));
                     break;
                 case RoundingSysEnum.rs_RoundToOneTenth:
                     res = Round(res, 1);
@@ -983,8 +993,8 @@ namespace BxDALforSBODIAPI
             {
                 company.UseTrusted = true;
             }
-            // Only these four server types are mapped. Any other value leaves the company object's
-            // DbServerType at its own default.
+            // Each server type is mapped. Any other value leaves the company object's DbServerType
+            // at its own default.
             switch (dbConnectionParams.DbServerType)
             {
                 case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2008:
@@ -998,6 +1008,18 @@ namespace BxDALforSBODIAPI
                     break;
                 case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2012:
                     company.DbServerType = BoDataServerTypes.dst_MSSQL2012;
+                    break;
+                case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2016:
+                    company.DbServerType = (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2016;
+                    break;
+                case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2017:
+                    company.DbServerType = (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2017;
+                    break;
+                case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2019:
+                    company.DbServerType = (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2019;
+                    break;
+                case BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2022:
+                    company.DbServerType = (BoDataServerTypes)BoDataServerTypes_dst_MSSQL2022;
                     break;
             }
 

@@ -37,6 +37,9 @@ namespace BxDALforSBODIAPI
             }
             catch (Exception e)
             {
+                // The field is still empty, so the passed object is released here.
+                if (comObject != null && Marshal.IsComObject(comObject))
+                    Marshal.ReleaseComObject(comObject);
                 Dispose();
                 throw e;
             }

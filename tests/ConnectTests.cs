@@ -15,21 +15,22 @@ namespace BxDALforSBODIAPI.Tests
         }
 
         [Theory]
-        [InlineData("", false, SBODIVVLanguageEnum.ln_German)]
-        [InlineData("900000", false, SBODIVVLanguageEnum.ln_German)]
-        [InlineData("902001", true, SBODIVVLanguageEnum.ln_English)]
-        [InlineData("1000000", true, SBODIVVLanguageEnum.ln_German)]
-        public void TheVersionCodeSetsLanguageAndTrust(string version, bool untrusted, SBODIVVLanguageEnum language)
+        [InlineData("", false, SBODIVVLanguageEnum.ln_German, BxDBConnectionParams.DbServerTypeEnum.ds_HANA, BoDataServerTypes.dst_HANADB)]
+        [InlineData("900000", false, SBODIVVLanguageEnum.ln_German, BxDBConnectionParams.DbServerTypeEnum.ds_HANA, BoDataServerTypes.dst_HANADB)]
+        [InlineData("902001", true, SBODIVVLanguageEnum.ln_English, BxDBConnectionParams.DbServerTypeEnum.ds_HANA, BoDataServerTypes.dst_HANADB)]
+        [InlineData("1000000", true, SBODIVVLanguageEnum.ln_German, BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2019, (BoDataServerTypes)15)]
+        public void TheVersionCodeSetsLanguageAndTrust(string version, bool untrusted, SBODIVVLanguageEnum language,
+            BxDBConnectionParams.DbServerTypeEnum serverType, BoDataServerTypes diServerType)
         {
             BxDBConnectionParams p = Params(TestCompany.DB, version);
-            p.DbServerType = BxDBConnectionParams.DbServerTypeEnum.ds_HANA;
+            p.DbServerType = serverType;
             Company c = BxUtility.ConnectDICompany(p);
             Assert.True(c.Connected);
             Assert.Equal(language, (SBODIVVLanguageEnum)c.language);
             Assert.Equal(untrusted, p.ForceUnTrustedConnectionWithSBODI);
             Assert.Equal(!untrusted, c.UseTrusted);
             Assert.Equal(untrusted ? "sa" : null, c.DbUserName);
-            Assert.Equal(BoDataServerTypes.dst_HANADB, c.DbServerType);
+            Assert.Equal(diServerType, c.DbServerType);
             c.Disconnect();
         }
 
@@ -50,7 +51,7 @@ namespace BxDALforSBODIAPI.Tests
             Assert.Equal(BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2012, p.DbServerType);
             c.DbServerType = (BoDataServerTypes)10;
             BxUtility.SetDBServerType(c, p);
-            Assert.Equal(BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2012, p.DbServerType);
+            Assert.Equal(BxDBConnectionParams.DbServerTypeEnum.ds_MSSQL2016, p.DbServerType);
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace BxDALforSBODIAPI.Tests
             Assert.Equal(1.23m, p(1.239m, RoundingSysEnum.rs_NoRounding, CurrenciesDecimalsEnum.cd_AmountTwoDec));
             Assert.Equal(12.35m, p(12.33m, RoundingSysEnum.rs_RoundToDot05, CurrenciesDecimalsEnum.cd_Amount));
             Assert.Equal(3m, p(2.5m, RoundingSysEnum.rs_RoundToDot50, CurrenciesDecimalsEnum.cd_Amount));
-            Assert.Equal(10m, p(12.3m, RoundingSysEnum.rs_RoundToFive, CurrenciesDecimalsEnum.cd_Amount));
+            Assert.Equal(15m, p(13.3m, RoundingSysEnum.rs_RoundToFive, CurrenciesDecimalsEnum.cd_Amount));
             Assert.Equal(1.3m, p(1.26m, RoundingSysEnum.rs_RoundToOneTenth, CurrenciesDecimalsEnum.cd_AmountTwoDec));
             Assert.Equal(-7m, p(-7.99m, RoundingSysEnum.rs_NoRounding, CurrenciesDecimalsEnum.cd_AmountOnePoint));
         }

@@ -27,7 +27,9 @@ namespace BxDALforSBODIAPI.Tests
             using (var con = Open())
             using (var cmd = new SqliteCommand(
                 "CREATE TABLE [@BXRES] (Code NVARCHAR(50) PRIMARY KEY, Name NVARCHAR(100), U_Guest NVARCHAR(100));" +
-                "CREATE TABLE [@BXRESL] (Code NVARCHAR(50), LineId INTEGER, U_Item NVARCHAR(50), U_Qty INTEGER);", con))
+                "CREATE TABLE [@BXRESL] (Code NVARCHAR(50), LineId INTEGER, U_Item NVARCHAR(50), U_Qty INTEGER);" +
+                "CREATE TABLE [@BXBILL] (DocEntry INTEGER PRIMARY KEY, U_Guest NVARCHAR(100));" +
+                "INSERT INTO [@BXBILL] VALUES (3, 'Horak');", con))
                 cmd.ExecuteNonQuery();
         }
 

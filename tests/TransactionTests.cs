@@ -70,12 +70,18 @@ namespace BxDALforSBODIAPI.Tests
         }
 
         [Fact]
-        public void DisposingAnOpenTransactionRollsItBackAndThrows()
+        public void DisposingAnOpenTransactionRollsItBackAndKeepsTheCallersError()
         {
             BxSBODITransaction tx = TestCompany.Start();
-            using (tx.GetRecordset(TestCompany.InsertRoomSql("T3", "open"))) { }
-            var ex = Assert.Throws<Exception>(() => tx.Dispose());
-            Assert.Equal("Transaction not closed.", ex.Message);
+            var ex = Assert.Throws<InvalidOperationException>((Action)(() =>
+            {
+                using (tx)
+                {
+                    using (tx.GetRecordset(TestCompany.InsertRoomSql("T3", "open"))) { }
+                    throw new InvalidOperationException("failed inside");
+                }
+            }));
+            Assert.Equal("failed inside", ex.Message);
             Assert.False(tx.InUse);
             Assert.Equal(0, Rooms("T3"));
         }

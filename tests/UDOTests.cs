@@ -49,6 +49,35 @@ namespace BxDALforSBODIAPI.Tests
         public override DataTable[] ChildRows { get { return myLines; } }
     }
 
+    /// <summary>
+    /// The document UDO BXBILL (@BXBILL), keyed by DocEntry.
+    /// </summary>
+    public class BillDef : BxUDODIAdapter.TxUDODef
+    {
+        public override string UDOCode { get { return "BXBILL"; } }
+        public override BoUDOObjType ObjectType { get { return BoUDOObjType.boud_Document; } }
+        public override DataTable MainTable { get { return Bill.NewMain(); } }
+        public override DataTable[] ChildTables { get { return new DataTable[0]; } }
+        public override BxUDODIAdapter.TxUDORecord NewUDORecord() { return new Bill(); }
+    }
+
+    public class Bill : BxUDODIAdapter.TxUDORecord
+    {
+        public static DataTable NewMain()
+        {
+            var t = new DataTable("BXBILL");
+            t.Columns.Add("DocEntry", typeof(int));
+            t.Columns.Add("U_Guest");
+            return t;
+        }
+
+        private readonly DataRow myMain = NewMain().NewRow();
+
+        public override BxUDODIAdapter.TxUDODef UDODef { get { return new BillDef(); } }
+        public override DataRow MainRow { get { return myMain; } }
+        public override DataTable[] ChildRows { get { return new DataTable[0]; } }
+    }
+
     public class UDOTests
     {
         private static string Lines(Reservation r)
@@ -81,12 +110,20 @@ namespace BxDALforSBODIAPI.Tests
                 read.MainRow["U_Guest"] = "Novakova";
                 BxUDODIAdapter.Update(tx, read);
 
-                Reservation again = BxUDODIAdapter.GetByParams<Reservation>(tx, 7);
+                Reservation again = BxUDODIAdapter.GetByParams<Reservation>(tx, "7");
                 Assert.Equal("Novakova", again.MainRow["U_Guest"]);
                 Assert.Equal("1:Breakfastx4 3:Spax3 4:Late checkoutx1", Lines(again));
                 tx.Commit();
             }
             finally { if (tx.InUse) tx.Rollback(); }
+        }
+
+        [Fact]
+        public void ADocumentIsReadByItsDocEntry()
+        {
+            BxSBODITransaction tx = TestCompany.Start(readOnly: true);
+            try { Assert.Equal("Horak", BxUDODIAdapter.GetByParams<Bill>(tx, 3).MainRow["U_Guest"]); }
+            finally { tx.Rollback(); }
         }
 
         [Fact]

@@ -12,7 +12,11 @@ namespace BxLibCore
             ds_MSSQL2005,
             ds_MSSQL2008,
             ds_MSSQL2012,
-            ds_HANA
+            ds_HANA,
+            ds_MSSQL2016,
+            ds_MSSQL2017,
+            ds_MSSQL2019,
+            ds_MSSQL2022
         }
 
         public BxDBConnectionParams(string server, string companyDB, string userName, string password,

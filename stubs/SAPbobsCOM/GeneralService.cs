@@ -1,7 +1,8 @@
 // Stand-in for the SAP Business One DI API over SQLite, written for this project's tests and
 // example; not SAP's code.
 //
-// A UDO with code X keeps its records in the user table "@X", keyed by Code. A child collection
+// A UDO with code X keeps its records in the user table "@X", keyed by Code (a document UDO by
+// DocEntry). A child collection
 // named Y is the table "@Y"; its rows hang on the parent by the column Code and are numbered and
 // ordered by LineId (INTEGER).
 using System;
@@ -63,14 +64,15 @@ namespace SAPbobsCOM
         }
 
         /// <summary>
-        /// The record whose Code is set in the params, or null when there is none.
+        /// The record whose DocEntry, or else Code, is set in the params, or null when there is none.
         /// </summary>
         public GeneralData GetByParams(GeneralDataParams dataParams)
         {
             return Guard(false, () =>
             {
+                string key = dataParams.GetValue("DocEntry") != null ? "DocEntry" : "Code";
                 var rs = new Recordset(myCompany);
-                rs.Run("SELECT * FROM " + Company.Quote(myTable) + " WHERE Code = @p0", dataParams.GetValue("Code"));
+                rs.Run("SELECT * FROM " + Company.Quote(myTable) + " WHERE " + key + " = @p0", dataParams.GetValue(key));
                 if (rs.RecordCount == 0) return null;
                 var data = new GeneralData(myCompany);
                 data.Load(rs);
